@@ -1,0 +1,107 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using CustomSmartPhoneChange;
+using Xunit;
+
+public class FormTests : IDisposable
+{
+    string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+    Form1 f;
+
+    public FormTests()
+    {
+        Directory.CreateDirectory(dir + "/main/anim");
+        Png("base.png", 4, Color.Green);
+        Png("a.png", 2, Color.Red);
+        Png("b.png", 2, Color.Blue);
+        f = new Form1(dir);
+        f.Show();
+    }
+
+    public void Dispose()
+    {
+        f.Dispose();
+        Directory.Delete(dir, true);
+    }
+
+    void Png(string name, int size, Color c)
+    {
+        Bitmap b = new Bitmap(size, size);
+        using (Graphics g = Graphics.FromImage(b)) g.Clear(c);
+        b.Save(dir + "/main/anim/" + name);
+    }
+
+    void Click(string text)
+    {
+        f.Controls.OfType<Button>().First(b => b.Text == text).PerformClick();
+    }
+
+    Anim Make(string name, string basePng, params string[] overlays)
+    {
+        f.nameBox.Text = name;
+        Click("New");
+        f.fileBox.Text = basePng;
+        Click("Base");
+        foreach (string o in overlays)
+        {
+            f.fileBox.Text = o.Split(':')[0];
+            f.framesBox.Value = int.Parse(o.Split(':')[1]);
+            Click("Add");
+        }
+        return (Anim)f.list.SelectedItem;
+    }
+
+    Color At(int x, int y)
+    {
+        return ((Bitmap)f.picture.Image).GetPixel(x, y);
+    }
+
+    [Fact]
+    public void ComposeAndStill()
+    {
+        Anim a = Make("one", "base.png", "a.png:2");
+        Assert.Equal(4, a.GetHeight(f));
+        Assert.Equal(4, f.picture.Image.Height);
+        Assert.Equal(Color.Red.ToArgb(), At(0, 0).ToArgb());
+        Assert.Equal(Color.Green.ToArgb(), At(3, 3).ToArgb());
+    }
+
+    [Fact]
+    public void SaveAndLoad()
+    {
+        Make("one", "base.png", "a.png:2");
+        f.loopBox.Value = 3;
+        Make("two", "base.png");
+        Click("Save");
+        Anim[] loaded = new Form1(dir).list.Items.Cast<Anim>().ToArray();
+        Assert.Equal(new[] { "one", "two" }, loaded.Select(l => l.ToString()));
+        Assert.Equal("base.png", loaded[0].basePath);
+        Assert.Equal("a.png", loaded[0].table[0].Path);
+        Assert.Equal(2, loaded[0].table[0].Frame);
+        Assert.Equal(3, loaded[0].loop);
+        Assert.Equal(1, loaded[1].loop);
+    }
+
+    [Fact]
+    public void MissingImages()
+    {
+        Anim a = Make("one", "none.png");
+        Assert.Equal(0, a.GetHeight(f));
+        Assert.Null(f.picture.Image);
+        a.Start();
+        Assert.False(a.Draw(Graphics.FromImage(new Bitmap(4, 4)), f));
+
+        Make("two", "base.png", "c.png:1");
+        Assert.Equal(Color.Green.ToArgb(), At(0, 0).ToArgb());
+        Png("c.png", 2, Color.Red);
+        f.fileBox.Text = "base.png";
+        Click("Base");
+        Assert.Equal(Color.Red.ToArgb(), At(0, 0).ToArgb());
+
+        Make("three", "base.png");
+        Assert.Equal(Color.Green.ToArgb(), At(0, 0).ToArgb());
+    }
+}
