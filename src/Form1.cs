@@ -19,6 +19,9 @@ namespace CustomSmartPhoneChange
         public NumericUpDown loopBox = new NumericUpDown();
         public ListBox list = new ListBox();
         public PictureBox picture = new PictureBox();
+        public Timer timer = new Timer();
+        private Anim playing;
+        private int played;
 
         private Anim Sel { get { return list.SelectedItem as Anim; } }
 
@@ -42,6 +45,16 @@ namespace CustomSmartPhoneChange
             Put(loopBox);
             loopBox.ValueChanged += (s, e) => { if (Sel != null) Sel.loop = (int)loopBox.Value; };
             Button("Save", () => { using (FileStream s = File.Create(folder + "\\anim.xml")) xml.Serialize(s, list.Items.Cast<Anim>().ToList()); });
+            Button("Play", () => { if (Sel != null) { playing = Sel; played = 0; playing.Start(); timer.Start(); } });
+            timer.Interval = 50;
+            timer.Tick += (s, e) =>
+            {
+                if (!Preview(playing, g => playing.Draw(g, this)))
+                {
+                    if (++played < playing.loop) playing.Start();
+                    else timer.Stop();
+                }
+            };
             list.SetBounds(0, 30, 150, 430);
             picture.SetBounds(160, 30, 620, 430);
             Controls.Add(list);

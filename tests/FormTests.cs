@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using CustomSmartPhoneChange;
 using Xunit;
@@ -103,5 +104,31 @@ public class FormTests : IDisposable
 
         Make("three", "base.png");
         Assert.Equal(Color.Green.ToArgb(), At(0, 0).ToArgb());
+    }
+
+    string Play()
+    {
+        Click("Play");
+        string shown = "";
+        while (f.timer.Enabled)
+        {
+            typeof(Timer).GetMethod("OnTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f.timer, new object[] { EventArgs.Empty });
+            shown += At(0, 0).R > 0 ? "A" : "B";
+        }
+        return shown;
+    }
+
+    [Fact]
+    public void PlayLoops()
+    {
+        Make("one", "base.png", "a.png:2", "b.png:1").loop = 2;
+        Assert.Equal("AABAAB", Play());
+    }
+
+    [Theory, InlineData(0, "A"), InlineData(1, "A"), InlineData(3, "AAA")]
+    public void LastEntryFrames(int frames, string shown)
+    {
+        Make("one", "base.png", "a.png:" + frames);
+        Assert.Equal(shown, Play());
     }
 }
