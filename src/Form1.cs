@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 
@@ -46,6 +47,17 @@ namespace CustomSmartPhoneChange
             loopBox.ValueChanged += (s, e) => { if (Sel != null) Sel.loop = (int)loopBox.Value; };
             Button("Save", () => { using (FileStream s = File.Create(folder + "\\anim.xml")) xml.Serialize(s, list.Items.Cast<Anim>().ToList()); });
             Button("Play", () => { if (Sel != null) { playing = Sel; played = 0; playing.Start(); timer.Start(); } });
+            Button("Export", () =>
+            {
+                string dir = folder + "\\out";
+                Directory.CreateDirectory(dir);
+                Encoding enc = new UTF8Encoding(false);
+                int id = 1;
+                string names = "";
+                using (StreamWriter res = new StreamWriter(dir + "\\main_res.csv", false, enc))
+                    foreach (Anim a in list.Items) names += a.Write(res, dir, enc, "main", ref id, this) + "\n";
+                MessageBox.Show(names);
+            });
             timer.Interval = 50;
             timer.Tick += (s, e) =>
             {

@@ -131,4 +131,22 @@ public class FormTests : IDisposable
         Make("one", "base.png", "a.png:" + frames);
         Assert.Equal(shown, Play());
     }
+
+    [Fact]
+    public void Export()
+    {
+        Make("one", "base.png", "a.png:2", "b.png:1");
+        Make("two", "base.png");
+        Timer close = new Timer();
+        close.Tick += (s, e) => { close.Stop(); Application.OpenForms.Cast<Form>().Last().Close(); };
+        close.Start();
+        Click("Export");
+        string o = dir + "/out/main_";
+        Assert.Equal((byte)'1', File.ReadAllBytes(o + "res.csv")[0]);
+        Assert.Equal("1,main_one_image_0.png|2,main_one_image_1.png|3,main_one_image_2.png||4,main_two_image_0.png|", string.Join("|", File.ReadAllLines(o + "res.csv")));
+        Assert.Equal("1|1,1|2,2|3,1", string.Join("|", File.ReadAllLines(o + "one_anim.csv")));
+        Assert.Equal("1|4,1", string.Join("|", File.ReadAllLines(o + "two_anim.csv")));
+        foreach (string copy in new[] { "one_image_0:base", "one_image_1:a", "one_image_2:b", "two_image_0:base" })
+            Assert.Equal(File.ReadAllBytes(dir + "/main/anim/" + copy.Split(':')[1] + ".png"), File.ReadAllBytes(o + copy.Split(':')[0] + ".png"));
+    }
 }
