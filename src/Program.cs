@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace CustomSmartPhoneChange
 {
-    public static class Program
+    static class Program
     {
         [STAThread]
         static void Main(string[] args)
