@@ -168,37 +168,38 @@ namespace CustomSmartPhoneChange
         {
             string resName = prefix + "_" + this.name + "_anim.csv";
             String datPath = dir + "\\" + resName;
-            StreamWriter writer = new StreamWriter(datPath, false, enc);
-            // The first CSV line is the loop count; each row after it is "id,frames".
-            writer.WriteLine(loop);
-
-            int cnt = 0;
-            string ext = Path.GetExtension(this.basePath);
-            // The background always takes suffix 0 and the first id, and overlays follow with 1,
-            // 2, ... so CSV rows and resource rows stay in the same order.
-            string imgName = prefix + "_" + this.name + "_image_" + cnt++ + ext;
-            // The background row always has frame count 1.
-            writer.WriteLine(startId + "," + 1);
-            string basePath = form.GetImagePath("main\\anim", this.basePath);
-            File.Copy(basePath, dir + "\\" + imgName, true);
-            resStream.WriteLine(startId + "," + imgName);
-            startId++;
-
-            foreach (Table t in this.table)
+            using (StreamWriter writer = new StreamWriter(datPath, false, enc))
             {
-                ext = Path.GetExtension(t.Path);
-                imgName = prefix + "_" + this.name + "_image_" + cnt++ + ext;
-                writer.WriteLine(startId + "," + t.Frame);
-                string srcPath = form.GetImagePath("main\\anim", t.Path);
-                File.Copy(srcPath, dir + "\\" + imgName, true);
+                // The first CSV line is the loop count; each row after it is "id,frames".
+                writer.WriteLine(loop);
+
+                int cnt = 0;
+                string ext = Path.GetExtension(this.basePath);
+                // The background always takes suffix 0 and the first id, and overlays follow with 1,
+                // 2, ... so CSV rows and resource rows stay in the same order.
+                string imgName = prefix + "_" + this.name + "_image_" + cnt++ + ext;
+                // The background row always has frame count 1.
+                writer.WriteLine(startId + "," + 1);
+                string basePath = form.GetImagePath("main\\anim", this.basePath);
+                File.Copy(basePath, dir + "\\" + imgName, true);
                 resStream.WriteLine(startId + "," + imgName);
                 startId++;
-            }
 
-            // A blank line separates this animation's resources from the next one in the resource
-            // list.
-            resStream.WriteLine();
-            writer.Close();
+                foreach (Table t in this.table)
+                {
+                    ext = Path.GetExtension(t.Path);
+                    imgName = prefix + "_" + this.name + "_image_" + cnt++ + ext;
+                    writer.WriteLine(startId + "," + t.Frame);
+                    string srcPath = form.GetImagePath("main\\anim", t.Path);
+                    File.Copy(srcPath, dir + "\\" + imgName, true);
+                    resStream.WriteLine(startId + "," + imgName);
+                    startId++;
+                }
+
+                // A blank line separates this animation's resources from the next one in the resource
+                // list.
+                resStream.WriteLine();
+            }
             return resName;
         }
 
