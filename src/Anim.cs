@@ -74,6 +74,7 @@ namespace CustomSmartPhoneChange
         public void SetBase(String path)
         {
             this.basePath = path;
+            this.baseImage = null;
         }
 
         public void AddFrame(String path, int frame)

@@ -68,6 +68,9 @@ public class FormTests : IDisposable
         Assert.Equal(4, f.picture.Image.Height);
         Assert.Equal(Color.Red.ToArgb(), At(0, 0).ToArgb());
         Assert.Equal(Color.Green.ToArgb(), At(3, 3).ToArgb());
+        f.fileBox.Text = "b.png";
+        Click("Base");
+        Assert.Equal(2, f.picture.Image.Height);
     }
 
     [Fact]
