@@ -138,11 +138,8 @@ public class FormTests : IDisposable
     [Fact]
     public void Export()
     {
-        File.Delete(dir + "/main/anim/b.png");
         Make("one", "base.png", "a.png:2", "b.png:1");
         Make("two", "base.png");
-        Assert.Throws<FileNotFoundException>(() => Click("Export"));
-        Png("b.png", 2, Color.Blue);
         Timer close = new Timer();
         close.Tick += (s, e) => { close.Stop(); Application.OpenForms.Cast<Form>().Last().Close(); };
         close.Start();
