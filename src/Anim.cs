@@ -181,8 +181,8 @@ namespace CustomSmartPhoneChange
                 string imgName = prefix + "_" + this.name + "_image_" + cnt++ + ext;
                 // The background row always has frame count 1.
                 writer.WriteLine(startId + "," + 1);
-                string basePath = form.GetImagePath("main\\anim", this.basePath);
-                File.Copy(basePath, dir + "\\" + imgName, true);
+                string baseSrcPath = form.GetImagePath("main\\anim", this.basePath);
+                File.Copy(baseSrcPath, dir + "\\" + imgName, true);
                 resStream.WriteLine(startId + "," + imgName);
                 startId++;
 
